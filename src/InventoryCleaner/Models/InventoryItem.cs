@@ -101,7 +101,7 @@ public static class EquipSlotExtensions
     /// <summary>
     /// Containers not listed fall back to the enum member name.
     /// </summary>
-    public static string ContainerName(InventoryType container) => container switch
+    public static string ContainerName(this InventoryType container) => container switch
     {
         InventoryType.ArmoryMainHand => "Main Hand",
         InventoryType.ArmoryOffHand => "Off Hand",
@@ -123,7 +123,7 @@ public static class EquipSlotExtensions
     };
 
     // The armoury container an equipped cleanup item lives in.
-    public static InventoryType ToArmouryContainer(EquipSlot slot) => slot switch
+    public static InventoryType ToArmouryContainer(this EquipSlot slot) => slot switch
     {
         EquipSlot.MainHand => InventoryType.ArmoryMainHand,
         EquipSlot.OffHand => InventoryType.ArmoryOffHand,

@@ -11,6 +11,7 @@ using FFXIVClientStructs.FFXIV.Client.Game;
 using InventoryCleaner.Game;
 using InventoryCleaner.Models;
 using BelnoNex.UI;
+using InventoryItem = InventoryCleaner.Models.InventoryItem;
 
 namespace InventoryCleaner.Windows;
 

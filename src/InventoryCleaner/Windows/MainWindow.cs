@@ -14,6 +14,7 @@ using InventoryCleaner.Logic;
 using InventoryCleaner.Models;
 using BelnoNex.Inventory;
 using BelnoNex.UI;
+using InventoryItem = InventoryCleaner.Models.InventoryItem;
 
 namespace InventoryCleaner.Windows;
 
