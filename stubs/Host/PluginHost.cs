@@ -32,6 +32,8 @@ public sealed class PluginHost : IDisposable
 
     public PluginInterface Interface { get; }
 
+    public IDalamudPlugin Plugin => plugin;
+
     /// <summary>Chat and log lines, as the plug-in wrote them.</summary>
     public ChatGui Chat { get; } = new();
 

@@ -49,8 +49,10 @@ public sealed unsafe class GameState
     internal AgentInventoryContext* Agent { get; private set; }
     internal RaptureGearsetModule* GearsetModule { get; private set; }
 
-    public static GameState Load(string path)
-        => JsonSerializer.Deserialize<GameState>(File.ReadAllText(path), Json)!.Start();
+    public static GameState Load(string path) => Read(path).Start();
+
+    /// <summary>Reads a game file without starting it, so a test can change it first.</summary>
+    public static GameState Read(string path) => JsonSerializer.Deserialize<GameState>(File.ReadAllText(path), Json)!;
 
     /// <summary>Lays the data out in native memory and makes this the running game.</summary>
     public GameState Start()

@@ -326,8 +326,8 @@ namespace StandIn
         private static readonly Dictionary<string, bool> openHeaders = [];
         private static Window? window;
         private static string? nextJoin;
-        private static Input? pending;
-        private static Input? active;
+        private static List<Input> pending = [];
+        private static List<Input> active = [];
 
         internal static List<(ImGuiCol Col, Vector4 Value)> Colors { get; } = [];
         internal static List<(ImGuiStyleVar Var, object Value)> Vars { get; } = [];
@@ -343,7 +343,7 @@ namespace StandIn
         public static void NewFrame()
         {
             frame.Clear();
-            (active, pending) = (pending, null);
+            (active, pending) = (pending, []);
             Colors.Clear();
             Vars.Clear();
             Ids.Clear();
@@ -353,17 +353,17 @@ namespace StandIn
         public static void EndFrame()
         {
             LastFrame = frame.Select(w => (w.Title, Render(w))).ToList();
-            active = null;
+            active = [];
         }
 
         /// <summary>Aims input (click, hover or set) at the first widget of the last frame that answers to the name;
-        /// false when there is none.</summary>
+        /// false when there is none. All input aimed before a frame reaches it.</summary>
         public static bool Aim(string kind, string name, string? value = null)
         {
             foreach (var w in frame)
                 foreach (var item in w.Items.Where(i => i.Answers(name)))
                 {
-                    pending = new Input(w.Title, item.Path, item.Occurrence, kind, value);
+                    pending.Add(new Input(w.Title, item.Path, item.Occurrence, kind, value));
                     return true;
                 }
             return false;
@@ -394,9 +394,9 @@ namespace StandIn
                 Join = nextJoin, Disabled = Disabled > 0, InTooltip = InTooltip > 0,
             };
             nextJoin = null;
-            if (active is { } a && a.Window == w.Title && a.Path == path && a.Occurrence == item.Occurrence)
+            if (active.Find(i => i.Window == w.Title && i.Path == path && i.Occurrence == item.Occurrence) is { } a)
             {
-                active = null;
+                active.Remove(a);
                 item.Hovered = true;
                 item.Clicked = a.Kind == "click" && !item.Disabled;
                 item.Value = a.Kind == "set" && !item.Disabled ? a.Value : null;
@@ -450,7 +450,7 @@ namespace StandIn
             void Flush()
             {
                 if (line.Length > 0) sb.Append('\n').Append(line);
-                foreach (var t in tip) sb.Append("\n  ? ").Append(t);
+                foreach (var t in tip) sb.Append("\n  ? ").Append(t.Replace("\n", "\n  ? "));
                 line.Clear();
                 tip.Clear();
             }
