@@ -47,7 +47,6 @@ namespace FFXIVClientStructs.FFXIV.Client.Game
     {
         public InventoryItem* Items;
         public int Size;
-        public InventoryType Type;
 
         public InventoryItem* GetInventorySlot(int index) => index >= 0 && index < Size ? Items + index : null;
     }

@@ -175,11 +175,12 @@ namespace Dalamud.Interface.Windowing
         }
     }
 
-    public sealed class WindowSystem(string name)
+    public sealed class WindowSystem
     {
         private readonly List<Window> windows = [];
 
-        public string Namespace => name;
+        /// <summary>The name keeps plug-ins' windows apart in the real host; there is one plug-in here.</summary>
+        public WindowSystem(string name) { }
 
         public void AddWindow(Window window) => windows.Add(window);
 
@@ -253,8 +254,6 @@ namespace StandIn
     {
         private readonly List<string> lines = [];
         private int shown;
-
-        public IReadOnlyList<string> Lines => lines;
 
         public void Print(string message) => lines.Add($"chat: {message}");
         public void Debug(string message) => lines.Add($"debug: {message}");

@@ -72,7 +72,6 @@ public sealed unsafe class GameState
             c->Items = (FFXIVClientStructs.FFXIV.Client.Game.InventoryItem*)NativeMemory.AllocZeroed(
                 (nuint)(size * sizeof(FFXIVClientStructs.FFXIV.Client.Game.InventoryItem)));
             c->Size = size;
-            c->Type = type;
             for (var i = 0; i < size; i++) (c->Items[i].Container, c->Items[i].Slot) = (type, (short)i);
             containers[type] = (nint)c;
         }

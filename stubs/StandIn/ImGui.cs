@@ -267,7 +267,7 @@ namespace StandIn
     using Dalamud.Bindings.ImGui;
 
     /// <summary>One item of a recorded frame: a text, a widget, or a dummy the draw list writes over.</summary>
-    public sealed class FrameItem
+    internal sealed class FrameItem
     {
         public required string Kind { get; init; }
         public required string Label { get; init; }

@@ -21,11 +21,12 @@ public class PluginTests
         using var s = new Session();
         Assert.Contains("== InventoryCleaner settings", s.Run("/inventorycleaner", "frame", "click ##Settings", "frame 2"));
 
-        s.Run("click Move gear for slots no gearset uses", "frame");
+        s.Run("click Move gear for slots no gearset uses", "click PLD · paladin", "frame");
         Assert.Contains("\"MoveNoGearsetRef\": false", s.ConfigFile);
+        Assert.Matches("\"DisabledUpgradeJobs\": \\[\\s*19\\s*\\]", s.ConfigFile);
         var plan = s.Run("click Plan clean", "frame 2");
-        Assert.Contains("(2 to move)", plan);
         Assert.DoesNotContain("Leather Bracelet", plan);
+        Assert.Contains("| 610 | ilvl 610: not an upgrade for any gearset using Hands", plan);
     }
 
     [Fact]

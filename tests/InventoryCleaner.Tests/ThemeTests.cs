@@ -32,10 +32,11 @@ public class ThemeTests
     public void AnOverrideBeatsThePaletteWhichBeatsTheDefault()
     {
         using var s = new Session(beforeLoad: folder => File.WriteAllText(Path.Combine(folder, "hub-theme.json"), """
-            { "Palette": { "Ground": "FF0000FF" }, "StyleOverrides": { "HubGround": { "Color": "00FF00FF" } } }
+            { "Palette": { "Ground": "FF0000FF", "accent": "0000FFFF" }, "StyleOverrides": { "HubAccent": { "Color": "00FF00FF" } } }
             """));
-        Assert.Contains("== InventoryCleaner {WindowBg=FF0000FF FrameBg=22272EFF", s.Run("/inventorycleaner", "frame"));
-        Assert.Equal(new(0f, 1f, 0f, 1f), HubColors.Get("HubGround"));
+        Assert.Contains("== InventoryCleaner {WindowBg=FF0000FF FrameBg=22272EFF CheckMark=00FF00FF", s.Run("/inventorycleaner", "frame"));
+        Assert.Equal(new(1f, 0f, 0f, 1f), HubColors.Get("HubGround"));
+        Assert.Equal(new(0f, 1f, 0f, 1f), HubStyle.Accent);
 
         Plugin.HubTheme.Current.Enabled = false;
         Assert.Equal(HubStyle.Colors[0].Default, HubColors.Get("HubWindowBg"));
