@@ -33,8 +33,16 @@ public static unsafe class InventoryScan
     /// <summary>Slots holding an item, and all slots, of one container.</summary>
     public static (int Used, int Total) ContainerUsage(InventoryType type)
     {
-        var slots = ScanContainer(type);
-        return (slots.Count(s => s.ItemId != 0), slots.Count);
+        // Counted straight from the slots: the windows ask for this every frame, so no names are looked up.
+        var container = Container(type);
+        if (container == null) return (0, 0);
+        var used = 0;
+        for (var i = 0; i < container->Size; i++)
+        {
+            var slot = container->GetInventorySlot(i);
+            if (slot != null && slot->ItemId != 0) used++;
+        }
+        return (used, container->Size);
     }
 
     /// <summary>Empty slots across the four bag pages.</summary>
