@@ -55,8 +55,8 @@ public class PluginTests
         var picker = s.Run("/inventorycleaner discard", "frame", "click 2/##cell", "click 3/##cell", "frame 2");
         Assert.Contains("(2 marked)", picker);
 
-        var done = s.Run("click Discard 2", "frame 2", "click Destroy them", "frame 120");
-        Assert.Contains("(2 destroyed)", done);
+        Assert.Contains("0 of 2 handled", s.Run("click Discard 2", "frame 2", "click Destroy them", "frame 2"));
+        Assert.Contains("(2 destroyed)", s.Run("frame 120"));
         Assert.Equal(0u, s.Game.ItemAt(InventoryType.Inventory1, 2));
         Assert.Equal(0u, s.Game.ItemAt(InventoryType.Inventory1, 3));
         Assert.Equal(10043u, s.Game.ItemAt(InventoryType.Inventory1, 4));

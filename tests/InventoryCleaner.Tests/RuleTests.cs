@@ -20,6 +20,13 @@ public class RuleTests
     }
 
     [Fact]
+    public void ACopyOfEitherWornRingStaysAsEquipped()
+    {
+        using var s = new Session(game => game.Slots.Add(new(FFXIVClientStructs.FFXIV.Client.Game.InventoryType.ArmoryRings, 2, 10011)));
+        Assert.Equal("equipped", Why(CleanPlanner.Plan(new Configuration { KeepGearsetRef = false }), "Tank Ring"));
+    }
+
+    [Fact]
     public void AnUpgradeEveryCombatJobCanWearMovesWhenThatIsSwitchedOn()
     {
         using var s = new Session(game =>

@@ -34,7 +34,8 @@ internal sealed class DiscardQueue {
     private long stepStartedMs;
     private int confirmRetries;
 
-    internal int Pending => queue.Count;
+    /// <summary>Items not handled yet, the one awaiting its confirmation included.</summary>
+    internal int Pending => queue.Count + (step == Step.Idle ? 0 : 1);
     internal int Done { get; private set; }
     internal int Failed { get; private set; }
     internal int Skipped { get; private set; }

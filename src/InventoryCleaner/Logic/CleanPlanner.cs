@@ -160,11 +160,11 @@ internal static class CleanPlanner
     private static Dictionary<EquipSlot, uint> BuildEquippedBySlot(IEnumerable<InventoryItem> equipped)
     {
         var map = new Dictionary<EquipSlot, uint>();
-        // Items without a slot tag are skipped; if two share a slot, the later one overwrites the
-        // earlier.
+        // Items without a slot tag are skipped. Both worn rings read as Ring1, so the second goes
+        // under Ring2; otherwise, if two share a slot, the later one overwrites the earlier.
         foreach (var it in equipped)
             if (it.Slot is { } s)
-                map[s] = it.ItemId;
+                map[s == EquipSlot.Ring1 && map.ContainsKey(s) ? EquipSlot.Ring2 : s] = it.ItemId;
         return map;
     }
 

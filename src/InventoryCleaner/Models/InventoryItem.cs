@@ -194,9 +194,9 @@ internal sealed class InventoryItem
             : null;
 
         var isHq = ptr->IsHighQuality();
-        // The source field is shared with collectability, so for collectables this holds the
-        // collectability value, narrowed to a byte.
-        var spiritbond = (byte)ptr->SpiritbondOrCollectability;
+        // The game keeps spiritbond in hundredths of a percent, as the scan does; the field is
+        // shared with collectability, so for collectables this holds that value over 100.
+        var spiritbond = (byte)Math.Min(ptr->SpiritbondOrCollectability / 100, 100);
 
         return new InventoryItem(ptr->ItemId, slot, ptr->Container, ptr->Slot, ilvl, equipLevel, name, rarity, isHq,
             spiritbond);
