@@ -51,7 +51,7 @@ internal static class Sheets {
     /// The combat jobs: GLA..THM (1-7) and PLD..PCT (19-42), without Blue Mage (36).
     /// </summary>
     private static readonly uint[] CombatJobs = Enumerable.Range(1, 7).Concat(Enumerable.Range(19, 24))
-        .Select(i => (uint)i).Where(i => i != 36).ToArray();
+        .Select(i => (uint)i).Where(i => i != BlueMage).ToArray();
 
     private const uint BlueMage = 36;
 
@@ -100,18 +100,18 @@ internal static class Sheets {
         var set = new HashSet<uint>();
         if (category is not { } c) return set;  // missing row: empty set, no job allowed
         // Adds jobId only when that job's column is set on the row.
-        static void bf(uint jobId, ref HashSet<uint> set, bool allowed) { if (allowed) set.Add(jobId); }
-        bf(1, ref set, c.GLA); bf(2, ref set, c.PGL); bf(3, ref set, c.MRD); bf(4, ref set, c.LNC);
-        bf(5, ref set, c.ARC); bf(6, ref set, c.CNJ); bf(7, ref set, c.THM); bf(8, ref set, c.CRP);
-        bf(9, ref set, c.BSM); bf(10, ref set, c.ARM); bf(11, ref set, c.GSM); bf(12, ref set, c.LTW);
-        bf(13, ref set, c.WVR); bf(14, ref set, c.ALC); bf(15, ref set, c.CUL); bf(16, ref set, c.MIN);
-        bf(17, ref set, c.BTN); bf(18, ref set, c.FSH); bf(19, ref set, c.PLD); bf(20, ref set, c.MNK);
-        bf(21, ref set, c.WAR); bf(22, ref set, c.DRG); bf(23, ref set, c.BRD); bf(24, ref set, c.WHM);
-        bf(25, ref set, c.BLM); bf(26, ref set, c.ACN); bf(27, ref set, c.SMN); bf(28, ref set, c.SCH);
-        bf(29, ref set, c.ROG); bf(30, ref set, c.NIN); bf(31, ref set, c.MCH); bf(32, ref set, c.DRK);
-        bf(33, ref set, c.AST); bf(34, ref set, c.SAM); bf(35, ref set, c.RDM); bf(BlueMage, ref set, c.BLU);
-        bf(37, ref set, c.GNB); bf(38, ref set, c.DNC); bf(39, ref set, c.RPR); bf(40, ref set, c.SGE);
-        bf(41, ref set, c.VPR); bf(42, ref set, c.PCT);
+        static void AddIf(uint jobId, ref HashSet<uint> set, bool allowed) { if (allowed) set.Add(jobId); }
+        AddIf(1, ref set, c.GLA); AddIf(2, ref set, c.PGL); AddIf(3, ref set, c.MRD); AddIf(4, ref set, c.LNC);
+        AddIf(5, ref set, c.ARC); AddIf(6, ref set, c.CNJ); AddIf(7, ref set, c.THM); AddIf(8, ref set, c.CRP);
+        AddIf(9, ref set, c.BSM); AddIf(10, ref set, c.ARM); AddIf(11, ref set, c.GSM); AddIf(12, ref set, c.LTW);
+        AddIf(13, ref set, c.WVR); AddIf(14, ref set, c.ALC); AddIf(15, ref set, c.CUL); AddIf(16, ref set, c.MIN);
+        AddIf(17, ref set, c.BTN); AddIf(18, ref set, c.FSH); AddIf(19, ref set, c.PLD); AddIf(20, ref set, c.MNK);
+        AddIf(21, ref set, c.WAR); AddIf(22, ref set, c.DRG); AddIf(23, ref set, c.BRD); AddIf(24, ref set, c.WHM);
+        AddIf(25, ref set, c.BLM); AddIf(26, ref set, c.ACN); AddIf(27, ref set, c.SMN); AddIf(28, ref set, c.SCH);
+        AddIf(29, ref set, c.ROG); AddIf(30, ref set, c.NIN); AddIf(31, ref set, c.MCH); AddIf(32, ref set, c.DRK);
+        AddIf(33, ref set, c.AST); AddIf(34, ref set, c.SAM); AddIf(35, ref set, c.RDM); AddIf(BlueMage, ref set, c.BLU);
+        AddIf(37, ref set, c.GNB); AddIf(38, ref set, c.DNC); AddIf(39, ref set, c.RPR); AddIf(40, ref set, c.SGE);
+        AddIf(41, ref set, c.VPR); AddIf(42, ref set, c.PCT);
         return set;
     }
 
