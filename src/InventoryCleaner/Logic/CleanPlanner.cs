@@ -39,12 +39,11 @@ internal static class CleanPlanner
         // Filtered once per plan: gearsets whose job is in the disabled list are dropped from the
         // upgrade comparison, so they cannot make an item count as an upgrade.
         var disabledJobs = c.DisabledUpgradeJobs;
-        // The set holds the disabled jobs despite its name; a null list disables none, so every
-        // gearset takes part in the upgrade check.
-        var enabledGearsets = new HashSet<uint>(disabledJobs ?? Enumerable.Empty<uint>());
+        // A null list disables none, so every gearset takes part in the upgrade check.
+        var disabledJobSet = new HashSet<uint>(disabledJobs ?? Enumerable.Empty<uint>());
         // Each gearset is kept or dropped whole by its job, so a disabled job's gearset still
         // counts for equipped, gearset-ref and slot-reference checks above.
-        var gearsetSlots = BuildGearsetSlots(gearsets).Where(g => !enabledGearsets.Contains(g.ClassJob)).ToList();
+        var gearsetSlots = BuildGearsetSlots(gearsets).Where(g => !disabledJobSet.Contains(g.ClassJob)).ToList();
 
         var plans = new List<MovePlan>();
 
@@ -76,7 +75,7 @@ internal static class CleanPlanner
         var occupancy = InventoryReader.ArmouryOccupancy();
         return plans
             .OrderByDescending(p => occupancy.TryGetValue(p.Item.Container, out var o) ? o : 0f)
-            .ThenBy(p => (int)p.Item.Container) // tie-break by container for complete, deterministic ordering
+            .ThenBy(p => p.Item.Container) // tie-break by container for complete, deterministic ordering
             .ThenBy(p => p.Item.Ilvl).ThenBy(p => p.Item.Name, StringComparer.Ordinal)
             .ToList();
     }
@@ -118,7 +117,7 @@ internal static class CleanPlanner
         var margin = Math.Max(c.UpgradeMarginIlvl, 0);
         // An item every combat job can equip is not kept as an upgrade: when it beats a gearset it
         // moves out anyway and is tagged Moved_AllClasses for the log.
-        var weaponOpen = c.MoveAllClassesGear && Sheets.AllCombatJobsCanEquip(item.ItemId);
+        var movesAsAllClasses = c.MoveAllClassesGear && Sheets.AllCombatJobsCanEquip(item.ItemId);
         // The first gearset that the item beats decides, and its name is what appears in the log
         // text.
         if (c.KeepUpgrade)
@@ -128,7 +127,7 @@ internal static class CleanPlanner
                 if (Sheets.CanJobEquip(item.ItemId, gs.ClassJob))
                     foreach (var slot in slotsToCheck)
                         if (gs.SlotIlvls.TryGetValue(slot, out var ilvl) && item.Ilvl > ilvl + margin)
-                            return weaponOpen
+                            return movesAsAllClasses
                                 ? new MovePlan(item, primarySlot, DecisionReason.Moved_AllClasses,
                                     $"ilvl {item.Ilvl} beats {gs.Name}'s {ilvl}, but any combat job can wear it")
                                 : new MovePlan(item, primarySlot, DecisionReason.Kept_Upgrade, $"ilvl {item.Ilvl} > {gs.Name}'s {ilvl} for {primarySlot}");
