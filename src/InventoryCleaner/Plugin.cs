@@ -39,7 +39,7 @@ public sealed class Plugin : IDalamudPlugin
 
     /// <summary>The plans the main window is previewing, until they run or are cancelled.</summary>
     internal List<MovePlan>? PendingPreview { get; set; }
-    internal bool pendingReverse;
+    internal bool PendingReverse { get; set; }
 
     private readonly WindowSystem windowSystem = new("InventoryCleaner");
     private readonly MainWindow mainWindow;

@@ -207,7 +207,7 @@ public class MainWindow : Window, IDisposable
         // order from frame to frame.
         var racks = InventoryReader.ArmouryUsage()
             .OrderByDescending(kv => (float)kv.Value.Used / kv.Value.Total)
-            .ThenBy(kv => (int)kv.Key)
+            .ThenBy(kv => kv.Key)
             .ToList();
 
         var used = racks.Sum(r => r.Value.Used);
@@ -257,7 +257,7 @@ public class MainWindow : Window, IDisposable
     private void BuildPreview(List<MovePlan> plans, bool reverse)
     {
         plugin.PendingPreview = plans;
-        plugin.pendingReverse = reverse;
+        plugin.PendingReverse = reverse;
         // Usage is read once, at planning time, for each distinct source container. The rack
         // headers then keep showing these numbers while the real racks change during a run.
         previewUsage = plans
@@ -291,7 +291,7 @@ public class MainWindow : Window, IDisposable
 
         // The engine stops at a full bag rather than failing, so this is the
         // overflow that will not fit at all.
-        if (!plugin.pendingReverse)
+        if (!plugin.PendingReverse)
         {
             var room = InventoryReader.FreeMainInventorySlots();
             // For example, 30 moves with 18 free bag slots shows "12 will not fit".
@@ -309,13 +309,13 @@ public class MainWindow : Window, IDisposable
         Theme.Gap(1);
 
         if (Theme.ActionButton(FontAwesomeIcon.Check,
-                plugin.pendingReverse ? "Restock" : "Clean",
+                plugin.PendingReverse ? "Restock" : "Clean",
                 HubStyle.Accent, enabled: !plugin.MoveQueue.IsRunning))
         {
             // Free space is read again at click time, since the bags can fill between planning and
             // confirming. With no room left, the preview is dropped and the window goes back to
             // Idle instead of starting a run that cannot place anything.
-            if (!plugin.pendingReverse && InventoryReader.FreeMainInventorySlots() <= 0)
+            if (!plugin.PendingReverse && InventoryReader.FreeMainInventorySlots() <= 0)
             {
                 // Clearing the pending preview keeps the stale-preview fallback from drawing it
                 // again.
@@ -326,7 +326,7 @@ public class MainWindow : Window, IDisposable
 
             // Only the rows that are not kept go to the queue. Kept rows stay in the preview for
             // context and are counted in lastRunKept instead.
-            plugin.MoveQueue.Enqueue(plans.Where(p => !Plugin.IsKept(p.Reason)).ToList(), plugin.pendingReverse);
+            plugin.MoveQueue.Enqueue(plans.Where(p => !Plugin.IsKept(p.Reason)).ToList(), plugin.PendingReverse);
             lastRunKept = kept;
             plugin.PendingPreview = null;
             state = UiState.Running;
