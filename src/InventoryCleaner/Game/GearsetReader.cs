@@ -55,7 +55,7 @@ internal static class GearsetReader {
                 if (id != 0) items[(CsSlot)slot] = id;   // 0 = slot not set; omit entirely
             }
             // Every gearset is kept whatever its job: an entry's job never needs to match the active one.
-            sink.Add(new GearsetEntry((uint)g.Id, g.NameString, (uint)g.ClassJob, items));
+            sink.Add(new GearsetEntry(g.Id, g.NameString, g.ClassJob, items));
         }
     }
 }
