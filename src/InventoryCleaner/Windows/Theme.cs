@@ -70,10 +70,10 @@ internal static class Theme
     {
         // Only the active tab is filled: with active false nothing is pushed, so an inactive tab
         // keeps the default button colours and text.
-        var TColor = color with { W = 0.85f };
-        using var _  = ImRaii.PushColor(ImGuiCol.Button, TColor, active)
-                             .Push(ImGuiCol.ButtonHovered, TColor, active)
-                             .Push(ImGuiCol.ButtonActive, TColor, active)
+        var activeColor = color with { W = 0.85f };
+        using var _  = ImRaii.PushColor(ImGuiCol.Button, activeColor, active)
+                             .Push(ImGuiCol.ButtonHovered, activeColor, active)
+                             .Push(ImGuiCol.ButtonActive, activeColor, active)
                              .Push(ImGuiCol.Text, HubColors.Get("HubGround"), active);
         return ImGui.Button(label, new Vector2(width, 0f));
     }
