@@ -23,19 +23,19 @@ public sealed class HubThemeConfigService
 
     public HubThemeConfigService(IDalamudPluginInterface pluginInterface)
     {
-        Path_ = Path.Combine(pluginInterface.ConfigFile.DirectoryName!, "hub-theme.json");
-        Current = Load(Path_);
+        FilePath = Path.Combine(pluginInterface.ConfigFile.DirectoryName!, "hub-theme.json");
+        Current = Load(FilePath);
     }
 
     public HubThemeConfig Current { get; }
 
     /// <summary>The path of hub-theme.json.</summary>
-    public string Path_ { get; }
+    public string FilePath { get; }
 
     public void Save()
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(Path_)!);
-        File.WriteAllText(Path_, JsonSerializer.Serialize(Current, Json));
+        Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
+        File.WriteAllText(FilePath, JsonSerializer.Serialize(Current, Json));
     }
 
     /// <summary>Stored as "RRGGBBAA".</summary>

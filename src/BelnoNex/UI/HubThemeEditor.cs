@@ -53,7 +53,7 @@ public static class HubThemeEditor
         // Style overrides and palette entries are counted together, so the total can exceed the
         // number of listed options.
         var count = config.Current.StyleOverrides.Count + config.Current.Palette.Count;
-        ImGui.TextColored(HubStyle.Faint, $"{count} override(s) · {config.Path_}");
+        ImGui.TextColored(HubStyle.Faint, $"{count} override(s) · {config.FilePath}");
 
         return rebuild;
     }
