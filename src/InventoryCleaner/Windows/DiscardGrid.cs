@@ -151,7 +151,7 @@ internal static class DiscardGrid
 
         var rarity = Sheets.RarityColorU32(item.ItemId);
         using (ImRaii.PushColor(ImGuiCol.Text, rarity))
-            ImGui.TextUnformatted($"{item.Name}{(item.IsHq ? " \uE03C" : string.Empty)}");
+            ImGui.TextUnformatted($"{item.Name}{(item.IsHq ? " " + SeIconChar.HighQuality.ToIconString() : string.Empty)}");
         ImGui.TextDisabled($"{RarityName(item.Rarity)} · ilvl {item.Ilvl} · {item.Slot}");
         ImGui.TextDisabled($"{item.Container}:{item.SlotIndex}");
 
