@@ -3,23 +3,23 @@ namespace InventoryCleaner.Logic;
 /// <summary>Why an item was given its MovePlan target ("Kept because..." / "Moved because...").</summary>
 internal enum DecisionReason
 {
-    /// <summary>Exempt — auto-managed by an action or an action-less profile.</summary>
+    /// <summary>Kept, Allowlist — the item is on the allowlist.</summary>
     Kept_Allowlist,
-    /// <summary>Kept, equipped — equipped on some job ≥ item's ilvl, so it stays.</summary>
+    /// <summary>Kept, Equipped — the item is worn right now.</summary>
     Kept_Equipped,
-    /// <summary>Kept, GearsetRef — part of a complete gearset kit selected for the armoury, so it stays.</summary>
+    /// <summary>Kept, GearsetRef — a gearset uses the item in this slot.</summary>
     Kept_GearsetRef,
-    /// <summary>Kept, Upgrade — the here-equipped item doesn't strictly win, so it stays equipped (no swap).</summary>
+    /// <summary>Kept, Upgrade — beats a gearset's item level for the slot by more than the margin.</summary>
     Kept_Upgrade,
 
-    /// <summary>Moved, NoGearsetRef — equippable but kit capacity went to other sets.</summary>
+    /// <summary>Moved, NoGearsetRef — no gearset uses this slot.</summary>
     Moved_NoGearsetRef,
     /// <summary>Moved, Duplicate — lower ilvl than the already-equipped item.</summary>
     Moved_Duplicate,
-    /// <summary>Moved, AllClasses — fits every job and is already on another job.</summary>
+    /// <summary>Moved, AllClasses — an upgrade, but every combat job can wear it.</summary>
     Moved_AllClasses,
-    /// <summary>Moved, LowerIlvl — off-job gear an enabled job wears at a higher ilvl.</summary>
+    /// <summary>Moved, LowerIlvl — a gearset uses the slot, but the item is an upgrade for none of them.</summary>
     Moved_LowerIlvl,
-    /// <summary>Moved, ReverseGearsetRef — armoury surplus past capacity; lowest-priority set goes back to balance.</summary>
+    /// <summary>Moved, ReverseGearsetRef — bag gear a gearset uses, going back to its armoury rack.</summary>
     Moved_ReverseGearsetRef,
 }

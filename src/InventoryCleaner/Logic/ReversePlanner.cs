@@ -5,7 +5,7 @@ using InventoryCleaner.Models;
 namespace InventoryCleaner.Logic;
 
 /// <summary>
-/// Deep-clean direction 1: reverse referencing. For every gearset item sitting in the
+/// Reverse referencing: for every gearset item sitting in the
 /// main inventory, check whether any gearset references that exact item id in the slot
 /// that item can occupy. If one does, the item is intentionally kept for a set and should
 /// return to Armory. Allowlisted items are never planned.
